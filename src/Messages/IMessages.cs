@@ -17,4 +17,18 @@ namespace Melbeto.Communication.Modbus.Messages
 		Word Crc { get; }
 		Functions Function { get; }
 	}
+
+	/// <summary>
+	/// A binary-framed request sent to a device.
+	/// </summary>
+	public interface IRtuRequestMessage : IRtuMessage
+	{
+	}
+
+	/// <summary>
+	/// A binary-framed response received from a device.
+	/// </summary>
+	public interface IRtuResponseMessage : IRtuMessage
+	{
+	}
 }

@@ -182,11 +182,10 @@ namespace Melbeto.Communication.Modbus.Messages
                     "Rtu x03 request message is not correct, Function is " + request[1]));
 
             // A read request always has exactly eight bytes: address, function, two address bytes,
-            // two quantity bytes and two checksum bytes. Unlike the other checks, this one throws
-            // instead of returning a failed result.
+            // two quantity bytes and two checksum bytes.
             if (request.Length != 8)
-                throw new MessageIsWrongException(
-                    "Rtu x03 request message is not correct, package bytes is " + request.Length);
+                return new MessageParseResult(new MessageIsWrongException(
+                    "Rtu x03 request message is not correct, package bytes is " + request.Length));
 
             var startingAdr = DataConverter.ToWord(request[2], request[3]);
             var quantityOfRegs = DataConverter.ToWord(request[4], request[5]);
@@ -375,7 +374,7 @@ namespace Melbeto.Communication.Modbus.Messages
 
             var addr = response[0];
 
-            if (response[1] != (int)Functions.X14FileRecords)
+            if (response[1] != (int)Functions.X14ReadFileRecord)
                 return new MessageParseResult(new MessageIsWrongException(
                     "Rtu x14 response message is not correct, Function is " + response[1]));
 

@@ -7,7 +7,7 @@ namespace Melbeto.Communication.Modbus.Transports
     /// <summary>
     /// Modbus Ethernet transport implementation
     /// </summary>
-    internal class ModbusEthernetTransport : ITransport
+    public class ModbusEthernetTransport : ITransport
     {
         /// <summary>
         /// This initial wrapper is replaced by the constructor argument.
@@ -138,9 +138,8 @@ namespace Melbeto.Communication.Modbus.Transports
                     // Anything shorter than the six byte header is rejected.
                     throw new Exception(string.Format("Length is {0}", this._receiveBuffer.Length));
                 }
-                // Only the low length byte (index 5) sets the payload size, so answers longer than
-                // 255 bytes are cut off.
-                array = new byte[(int)this._receiveBuffer[5]];
+                // The payload size is read from bytes 4 (high) and 5 (low), as Send writes it.
+                array = new byte[this._receiveBuffer[4] << 8 | this._receiveBuffer[5]];
                 System.Array.Copy(this._receiveBuffer, 6, array, 0, array.Length);
             }
             finally

@@ -1,0 +1,37 @@
+namespace Melbeto.Communication.Modbus.Tests
+{
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Threading;
+    using Melbeto.Communication.Modbus.DataTypes;
+    using Melbeto.Communication.Modbus.Messages;
+    using Melbeto.Communication.Modbus.Transports;
+    using Melbeto.Communication.Socet;
+    using ModbusDeviceStub;
+    using Xunit;
+
+    public class EthernetTransportTests
+    {
+        [Fact]
+        public void WrittenRegistersAreReadBackFromTheDevice()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() => new ModbusDevice().Serve(listener)) { IsBackground = true }.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var transport = new ModbusEthernetTransport(new SocketWrapper(IPAddress.Loopback.ToString(), port));
+            Word[] values = { new Word(4660), new Word(7) };
+
+            Assert.True(transport.Connect());
+            var written = MessageParser.ParseToX10RtuResponse(
+                transport.Send(new X10RtuRequestMessage(1, new Word(100), new Word(2), values).ToBytes()));
+            var read = MessageParser.ParseToX03RtuResponse(
+                transport.Send(new X03RtuRequestMessage(1, new Word(99), new Word(3)).ToBytes()));
+            transport.Disconnect();
+
+            Assert.Equal(2, (int)written.OuantityOfRegisters);
+            Assert.Equal(new[] { new Word(0), values[0], values[1] }, read.RegistersData);
+            Assert.False(transport.IsConnected);
+        }
+    }
+}
