@@ -85,71 +85,27 @@ namespace ModbusDeviceStub
             switch ((Functions)frame[1])
             {
                 case Functions.X03ReadHoldingRegisters:
-                {
-                    var result = MessageParser.TryParseToX03RtuRequest(frame);
-                    if (!result.IsParseSuccess)
-                    {
-                        return Error(frame, 3);
-                    }
-
-                    var request = (X03RtuRequestMessage)result.Message;
-                    var words = this.Read(request.StartingAddress, request.OuantityOfRegisters);
-                    return words == null ? Error(frame, 2) : new X03RtuResponseMessage(frame[0], words).ToBytes();
-                }
+                    var x03 = MessageParser.ParseToX03RtuRequest(frame);
+                    return new X03RtuResponseMessage(frame[0], this.Read(x03.StartingAddress, x03.OuantityOfRegisters)).ToBytes();
 
                 case Functions.X04ReadInputRegisters:
-                {
-                    var result = MessageParser.TryParseToX04RtuRequest(frame);
-                    if (!result.IsParseSuccess)
-                    {
-                        return Error(frame, 3);
-                    }
-
-                    var request = (X04RtuRequestMessage)result.Message;
-                    var words = this.Read(request.StartingAddress, request.OuantityOfRegisters);
-                    return words == null ? Error(frame, 2) : new X04RtuResponseMessage(frame[0], words).ToBytes();
-                }
+                    var x04 = MessageParser.ParseToX04RtuRequest(frame);
+                    return new X04RtuResponseMessage(frame[0], this.Read(x04.StartingAddress, x04.OuantityOfRegisters)).ToBytes();
 
                 case Functions.X10WriteMultipleRegisters:
-                {
-                    var result = MessageParser.TryParseToX10RtuRequest(frame);
-                    if (!result.IsParseSuccess)
-                    {
-                        return Error(frame, 3);
-                    }
-
-                    var request = (X10RtuRequestMessage)result.Message;
-                    if (request.StartingAddress + request.RegistersData.Length > this.registers.Length)
-                    {
-                        return Error(frame, 2);
-                    }
-
-                    for (int i = 0; i < request.RegistersData.Length; i++)
-                    {
-                        this.registers[request.StartingAddress + i] = request.RegistersData[i];
-                    }
-
-                    return new X10RtuResponseMessage(frame[0], request.StartingAddress, request.OuantityOfRegisters).ToBytes();
-                }
+                    var x10 = MessageParser.ParseToX10RtuRequest(frame);
+                    x10.RegistersData.Select(word => (ushort)word).ToArray().CopyTo(this.registers, x10.StartingAddress);
+                    return new X10RtuResponseMessage(frame[0], x10.StartingAddress, x10.OuantityOfRegisters).ToBytes();
 
                 default:
-                    return Error(frame, 1);
+                    // Illegal function.
+                    return ProtocolConservator.Rtu.CreatePackage(new int[] { frame[0], frame[1] | 0x80, 1 }).ToBytesWithCut();
             }
         }
 
         private Word[] Read(int start, int quantity)
         {
-            if (start + quantity > this.registers.Length)
-            {
-                return null;
-            }
-
             return this.registers.Skip(start).Take(quantity).Select(value => new Word(value)).ToArray();
-        }
-
-        private static byte[] Error(byte[] frame, int code)
-        {
-            return ProtocolConservator.Rtu.CreatePackage(new int[] { frame[0], frame[1] | 0x80, code }).ToBytesWithCut();
         }
     }
 }
