@@ -33,5 +33,29 @@ namespace Melbeto.Communication.Modbus.Tests
             Assert.Equal(new[] { new Word(0), values[0], values[1] }, read.RegistersData);
             Assert.False(transport.IsConnected);
         }
+
+        [Fact]
+        public void AnAnswerThatComesInTwoPartsIsReadWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var answer = new X03RtuResponseMessage(1, new[] { new Word(7) }).ToBytes();
+            new Thread(() =>
+            {
+                var device = listener.AcceptSocket();
+                device.Receive(new byte[64]);
+                device.Send(new byte[] { 0, 0, 0, 0, 0, (byte)answer.Length });
+                Thread.Sleep(200);
+                device.Send(answer);
+            }) { IsBackground = true }.Start();
+            var transport = new ModbusEthernetTransport(
+                new SocketWrapper(IPAddress.Loopback.ToString(), ((IPEndPoint)listener.LocalEndpoint).Port));
+
+            transport.Connect();
+            var received = transport.Send(new X03RtuRequestMessage(1, new Word(0), new Word(1)).ToBytes());
+            transport.Disconnect();
+
+            Assert.Equal(answer, received);
+        }
     }
 }

@@ -391,6 +391,9 @@ namespace Melbeto.Communication.Modbus.Messages
             {
                 int endIndex;
                 var sub = GetSubResponse(response, ind, out endIndex);
+                if (sub == null)
+                    return new MessageParseResult(new MessageIsWrongException(
+                        "Rtu x14 response message is not correct, sub-response ends at " + endIndex));
                 // The next sub-response starts right after the last byte covered by this one.
                 ind = endIndex + 1;
                 responseData.Add(sub);

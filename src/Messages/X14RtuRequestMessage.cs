@@ -39,9 +39,9 @@ namespace Melbeto.Communication.Modbus.Messages
             // Two sub-requests give 14 data bytes and a buffer of 17 before the CRC is added.
             var subRequestsLentgh = subRequests.Length * 7; // summary length of sub-requests
             // The cast keeps only the low eight bits, so 37 or more sub-requests (259 bytes and
-            // up) wrap the byte count.
+            // up) wrap the byte count; the buffer is sized from the unwrapped length.
             byteCount = (byte)subRequestsLentgh;
-            length += byteCount; // length with sub-requests
+            length += subRequestsLentgh; // length with sub-requests
 
             var buffer = new int[length];
             buffer[0] = add;

@@ -40,9 +40,8 @@ namespace Melbeto.Communication.Modbus.Messages
             int summaryDataLength = subResponses.Sum(resp => resp.GetSize());
             // The cast keeps only the low eight bits, so totals above 255 wrap.
             dataLength = (byte)summaryDataLength;
-            // The buffer size follows the wrapped byte, so a wrapped length leaves the loop below
-            // writing past the end of the buffer.
-            length += dataLength; // length with sub-requests
+            // The buffer size follows the unwrapped sum, so every sub-response fits.
+            length += summaryDataLength; // length with sub-requests
 
             var buffer = new int[length];
             buffer[0] = add;

@@ -7,6 +7,12 @@ namespace Melbeto.Communication.Socet
     /// </summary>
     public class SocketWrapper
     {
+        /// <summary>
+        /// Time in milliseconds that ReadArray waits for the device before it throws, so that the
+        /// transport tries again instead of waiting for ever.
+        /// </summary>
+        private const int ReadTimeout = 1000;
+
         private readonly string host;
         private readonly int port;
         private Socket socket;
@@ -31,11 +37,6 @@ namespace Melbeto.Communication.Socet
         }
 
         /// <summary>
-        /// Gets the count of received bytes waiting to be read.
-        /// </summary>
-        public int BytesToRead => this.socket.Available;
-
-        /// <summary>
         /// Gets a value indicating whether the connection is open.
         /// </summary>
         public bool IsOpen => this.socket != null && this.socket.Connected;
@@ -45,7 +46,7 @@ namespace Melbeto.Communication.Socet
         /// </summary>
         public void Open()
         {
-            this.socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
+            this.socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = ReadTimeout };
             this.socket.Connect(this.host, this.port);
         }
 

@@ -130,22 +130,20 @@ namespace Melbeto.Communication.Modbus.Transports
             byte[] array;
             try
             {
-                // The short pause gives the device time to answer before BytesToRead is checked.
-                System.Threading.Thread.Sleep(50);
-                this._receiveBuffer = this.socket.ReadArray(this.socket.BytesToRead);
+                // ReadArray waits until the whole six byte header, and then the whole payload, has
+                // arrived, however late and in however many segments the device answers.
+                this._receiveBuffer = this.socket.ReadArray(6);
                 if (this._receiveBuffer.Length < 6)
                 {
                     // Anything shorter than the six byte header is rejected.
                     throw new Exception(string.Format("Length is {0}", this._receiveBuffer.Length));
                 }
                 // The payload size is read from bytes 4 (high) and 5 (low), as Send writes it.
-                array = new byte[this._receiveBuffer[4] << 8 | this._receiveBuffer[5]];
-                System.Array.Copy(this._receiveBuffer, 6, array, 0, array.Length);
+                array = this.socket.ReadArray(this._receiveBuffer[4] << 8 | this._receiveBuffer[5]);
             }
             finally
             {
-                // The buffer is zeroed on both success and failure, after its payload has been
-                // copied out.
+                // The header buffer is zeroed on both success and failure.
                 for (int i = 0; i < this._receiveBuffer.Length; i++)
                 {
                     this._receiveBuffer[i] = 0;
