@@ -3,6 +3,7 @@ namespace Melbeto.Communication.Modbus.Tests
     using System.Net;
     using System.Net.Sockets;
     using System.Threading;
+    using System.Threading.Tasks;
     using Melbeto.Communication.Modbus.DataTypes;
     using Melbeto.Communication.Modbus.Messages;
     using Melbeto.Communication.Modbus.Transports;
@@ -56,6 +57,41 @@ namespace Melbeto.Communication.Modbus.Tests
             transport.Disconnect();
 
             Assert.Equal(answer, received);
+        }
+
+        [Fact]
+        public void AnAnswerThatComesAfterTheRetryIsNotTakenForTheNextRequest()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var late = new X03RtuResponseMessage(1, new[] { new Word(1) }).ToBytes();
+            var next = new X03RtuResponseMessage(1, new[] { new Word(2) }).ToBytes();
+            Task.Run(() =>
+            {
+                var device = listener.AcceptSocket();
+                var header = new byte[] { 0, 0, 0, 0, 0, (byte)late.Length };
+                device.Receive(new byte[64]);
+                Thread.Sleep(1500);
+                device.Send(header);
+                device.Send(late);
+                device.Receive(new byte[64]);
+                device.Send(header);
+                device.Send(late);
+                device.Receive(new byte[64]);
+                device.Send(header);
+                device.Send(next);
+            });
+            var transport = new ModbusEthernetTransport(
+                new SocketWrapper(IPAddress.Loopback.ToString(), ((IPEndPoint)listener.LocalEndpoint).Port));
+
+            transport.Connect();
+            var first = transport.Send(new X03RtuRequestMessage(1, new Word(0), new Word(1)).ToBytes());
+            Thread.Sleep(200);
+            var second = transport.Send(new X03RtuRequestMessage(1, new Word(1), new Word(1)).ToBytes());
+            transport.Disconnect();
+
+            Assert.Equal(late, first);
+            Assert.Equal(next, second);
         }
     }
 }

@@ -42,6 +42,11 @@ namespace Melbeto.Communication.Socet
         public bool IsOpen => this.socket != null && this.socket.Connected;
 
         /// <summary>
+        /// Gets the count of bytes that have arrived and are not read yet.
+        /// </summary>
+        public int BytesToRead => this.socket.Available;
+
+        /// <summary>
         /// Connects to the device.
         /// </summary>
         public void Open()

@@ -91,6 +91,9 @@ namespace Melbeto.Communication.Modbus.Transports
             array[4] = (byte)(data.Length >> 8);
             array[5] |= (byte)(data.Length & 255);
             System.Array.Copy(data, 0, array, 6, data.Length);
+            // An answer to a retry of an earlier request may still be waiting; it is dropped so it
+            // is not taken for the answer to this one.
+            this.socket.ReadArray(this.socket.BytesToRead);
             // After the first failure there are up to four more tries and then a final one, six
             // sends in all, each retry preceded by a one second pause; the last exception reaches
             // the caller.
