@@ -22,9 +22,9 @@ namespace Melbeto.Communication.Modbus.Crc
                 prevCrc ^= ch;
                 for (int j = 0; j < 8; j++)
                 {
-                    int chkvode = prevCrc & 1;
+                    int lowBit = prevCrc & 1;
                     prevCrc = prevCrc >> 1;
-                    if (chkvode != 0)
+                    if (lowBit != 0)
                     {
                         prevCrc = prevCrc ^ 0xA001;
                     }
@@ -57,9 +57,9 @@ namespace Melbeto.Communication.Modbus.Crc
                 prevCrc ^= ch;
                 for (int j = 0; j < 8; j++)
                 {
-                    int chkvode = prevCrc & 1;
+                    int lowBit = prevCrc & 1;
                     prevCrc = prevCrc >> 1;
-                    if (chkvode != 0)
+                    if (lowBit != 0)
                     {
                         prevCrc = prevCrc ^ 0xA001;
                     }
@@ -88,9 +88,9 @@ namespace Melbeto.Communication.Modbus.Crc
                 prevCrc ^= ch;
                 for (int j = 0; j < 8; j++)
                 {
-                    int chkvode = prevCrc & 1;
+                    int lowBit = prevCrc & 1;
                     prevCrc = prevCrc >> 1;
-                    if (chkvode != 0)
+                    if (lowBit != 0)
                     {
                         prevCrc = prevCrc ^ 0xA001;
                     }
@@ -119,9 +119,9 @@ namespace Melbeto.Communication.Modbus.Crc
                 prevCrc ^= ch;
                 for (int j = 0; j < 8; j++)
                 {
-                    int chkvode = prevCrc & 1;
+                    int lowBit = prevCrc & 1;
                     prevCrc = prevCrc >> 1;
-                    if (chkvode != 0)
+                    if (lowBit != 0)
                     {
                         prevCrc = prevCrc ^ 0xA001;
                     }
