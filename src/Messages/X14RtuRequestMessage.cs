@@ -37,7 +37,7 @@ namespace Melbeto.Communication.Modbus.Messages
             // and record length, each high byte first.
             var length = 3; // Address, Function and Byte Count fields
             // Two sub-requests give 14 data bytes and a buffer of 17 before the CRC is added.
-            var subRequestsLentgh = subRequests.Length * 7; // summary length of sub-requests
+            var subRequestsLentgh = subRequests.Length * X14RtuSubRequest.ByteLength; // summary length of sub-requests
             // The cast keeps only the low eight bits, so 37 or more sub-requests (259 bytes and
             // up) wrap the byte count; the buffer is sized from the unwrapped length.
             byteCount = (byte)subRequestsLentgh;
@@ -67,7 +67,7 @@ namespace Melbeto.Communication.Modbus.Messages
                 buffer[i + 5] = pairLen.Hight;
                 buffer[i + 6] = pairLen.Low;
 
-                i += 7;
+                i += X14RtuSubRequest.ByteLength;
             }
 
             // The CRC covers address, function, byte count and every sub-request, so any change to

@@ -11,7 +11,7 @@ namespace Melbeto.Communication.Modbus.Messages
     public class X14RtuResponseMessage : IRtuResponseMessage
     {
         /// <summary>
-        /// Fixed reference type written into every sub-response.
+        /// Fixed reference type written into every sub-request and sub-response.
         /// </summary>
         internal const int ReferenceTypeValue = 6;
 

@@ -22,7 +22,7 @@ namespace Melbeto.Communication.Modbus.Messages
         public int ReferenceType
         {
             // Every sub-request carries reference type 6.
-            get { return 6; }
+            get { return X14RtuResponseMessage.ReferenceTypeValue; }
         }
 
         public Word FileNumber
