@@ -28,7 +28,7 @@ namespace Melbeto.Communication.Modbus.Messages
 			// The checksum is computed once here and appended by CreatePackage high byte first, so
 			// the frame is always eight values long.
 			crc = new Word(Protocol.CalcCrc(data));
-			package = Protocol.CreatePackage(data, (int) crc);
+			package = Protocol.CreatePackage(data, crc);
 		}
 
 		public byte[] ToBytes()

@@ -44,7 +44,7 @@ namespace Melbeto.Communication.Modbus.Messages
             // The CRC is fixed at construction from the field values. Since the fields are
             // readonly, the package never goes stale.
             this.crc = new Word(Protocol.CalcCrc(crcArr));
-            this.package = Protocol.CreatePackage(crcArr, (int)this.crc);
+            this.package = Protocol.CreatePackage(crcArr, this.crc);
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Melbeto.Communication.Modbus.Messages
             // The checksum covers the header and all register bytes, and is appended last by
             // CreatePackage.
             this.crc = new Word(Protocol.CalcCrc(dataArr));
-            this.package = Protocol.CreatePackage(dataArr, (int)this.crc);
+            this.package = Protocol.CreatePackage(dataArr, this.crc);
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace Melbeto.Communication.Modbus.Messages
             // The CRC and package are computed once here, so every later serialization returns the
             // same frame.
             this.crc = new Word(Protocol.CalcCrc(crcArr));
-            this.package = Protocol.CreatePackage(crcArr, (int)this.crc);
+            this.package = Protocol.CreatePackage(crcArr, this.crc);
         }
 
         /// <summary>
