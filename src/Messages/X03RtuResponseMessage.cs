@@ -94,7 +94,7 @@ namespace Melbeto.Communication.Modbus.Messages
         /// <summary>
         /// Gets information bytes count.
         /// </summary>
-        public int ByteCount => regsData.Length * 2;
+        public int ByteCount => regsData.Length * Word.SizeInBytes;
 
         /// <summary>
         /// Gets recieved data.

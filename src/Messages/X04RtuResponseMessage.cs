@@ -112,7 +112,7 @@ namespace Melbeto.Communication.Modbus.Messages
             get
             {
                 // Each register occupies two bytes.
-                return this.regsData.Length * 2;
+                return this.regsData.Length * Word.SizeInBytes;
             }
         }
 

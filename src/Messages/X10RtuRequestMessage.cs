@@ -48,7 +48,7 @@ namespace Melbeto.Communication.Modbus.Messages
 
             PairData<byte, byte> startAddresBytes = DataConverter.ToBytes(this.startAddres);
             PairData<byte, byte> quantityBytes = DataConverter.ToBytes(this.quantity);
-            int regsDataLength = regsData.Length * 2;
+            int regsDataLength = regsData.Length * Word.SizeInBytes;
 
             // Seven header bytes: address, function, start address (2), quantity (2) and byte
             // count.
