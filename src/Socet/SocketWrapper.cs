@@ -18,14 +18,6 @@ namespace Melbeto.Communication.Socet
         private Socket socket;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="SocketWrapper"/> class
-        /// with no device to connect to.
-        /// </summary>
-        public SocketWrapper()
-        {
-        }
-
-        /// <summary>
         /// Initializes a new instance of the <see cref="SocketWrapper"/> class.
         /// </summary>
         /// <param name="host">Host name or address of the device.</param>

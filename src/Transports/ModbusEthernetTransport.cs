@@ -10,9 +10,9 @@ namespace Melbeto.Communication.Modbus.Transports
     public class ModbusEthernetTransport : ITransport
     {
         /// <summary>
-        /// This initial wrapper is replaced by the constructor argument.
+        /// The connection to the device, given to the constructor.
         /// </summary>
-        private readonly SocketWrapper socket = new SocketWrapper();
+        private readonly SocketWrapper socket;
         /// <summary>
         /// The buffer is overwritten by each ReadArray call.
         /// </summary>
